@@ -44,6 +44,7 @@ namespace FirmwareUpdateLib
 	        p.ShowLoading(true);
 			p.SetStatusInfo("Wait for update processing...");
 	// Wait for the end of flash process
+	        status = 0;
 	        while(status != 1)
             {
                 status = p.m_Port.ReadData(arry, 0, 1);

@@ -66,12 +66,17 @@ namespace FirmwareUpdate.Tests
             return folder;
         }
 
-        // Shows the window, types the port, presses Start and processes the window's messages
-        // until the update thread ends; returns the last status line.
         public string Run(DeviceForm window, Action whilePumping = null)
         {
+            return Run(window, Port, whilePumping);
+        }
+
+        // Shows the window, types the port, presses Start and processes the window's messages
+        // until the update thread ends; returns the last status line.
+        public static string Run(DeviceForm window, string port, Action whilePumping = null)
+        {
             window.Show();
-            window.m_PortBox.Text = Port;
+            window.m_PortBox.Text = port;
             window.m_StartBn.PerformClick();
             DateTime end = DateTime.Now.AddMinutes(3);
             while (window.m_bTheadIsOn && DateTime.Now < end)
