@@ -32,6 +32,16 @@ class Line:
     def write(self, data):
         os.write(self.fd, bytes(data))
 
+    def packet(self):
+        """The next boot loader packet as (size, checksum, data); None for the 55 55 autobaud."""
+        first = 0x00
+        while first in (0x00, 0xCC):
+            first = self.read(1)[0]
+        header = self.read(1)[0]
+        if first == 0x55 and header == 0x55:
+            return None
+        return first, header, self.read(first - 2)
+
     def wait_for(self, frame):
         """Reads until the last bytes received are the frame."""
         seen = b''
@@ -87,14 +97,11 @@ def run_m4(line, args):
         line.write([0x03, ord('A'), ord('C')])
         done = False
         while not done:
-            first = line.read(1)[0]
-            if first in (0x00, 0xCC):
-                continue
-            header = line.read(1)[0]
-            if first == 0x55 and header == 0x55:
+            packet = line.packet()
+            if packet is None:
                 line.write(ACK)
-                continue
-            done = boot.packet(first, header, line.read(first - 2))
+            else:
+                done = boot.packet(*packet)
 
 
 SWITCH_FRAME = bytes([0x0A, 0x56, 0x57, 0x11, 0x09, 0xFF, 0x55, 0x01])
@@ -105,22 +112,15 @@ def run_outputcard(line, args):
     cards = dict((card, BootLoader(line, args.outdir, 'card%d' % card)) for card in fitted)
     current = None
     while True:
-        first = line.read(1)[0]
-        if first in (0x00, 0xCC):
-            continue
-        header = line.read(1)[0]
-        if first == 0x55 and header == 0x55:
-            if current:
-                line.write(ACK)
-            continue
-        data = line.read(first - 2)
-        frame = bytes([first, header]) + data
-        if frame[:8] == SWITCH_FRAME and len(frame) == 10:
+        packet = line.packet()
+        frame = packet and bytes(packet[:2]) + packet[2]
+        if frame and frame[:8] == SWITCH_FRAME and len(frame) == 10:
             if sum(frame[:9]) & 0xFF == frame[9]:
                 current = cards.get(frame[8] - 1)
-            continue
-        if current:
-            current.packet(first, header, data)
+        elif current and packet is None:
+            line.write(ACK)
+        elif current:
+            current.packet(*packet)
 
 
 def run_valens(line, args):
