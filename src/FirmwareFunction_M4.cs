@@ -30,6 +30,7 @@ namespace FirmwareUpdateLib
             p.m_Port.ReadData(Buf, 0, 3);
             if ((Buf[1] != 'A') || (Buf[2] != 'C'))
             {
+                p.m_Port.ClosePort();
                 p.SetStatusInfo("Fail to bootloder mode,check device is power on.");
                 p.SetStartBn(true);
                 p.m_bTheadIsOn = false;
@@ -38,6 +39,7 @@ namespace FirmwareUpdateLib
             p.SetStatusInfo("Programming......");
             if (M4_connect() == false)
             {
+                p.m_Port.ClosePort();
                 p.SetStatusInfo("Fail to communicate device!");
                 p.SetStartBn(true);
                 p.m_bTheadIsOn = false;
@@ -45,6 +47,7 @@ namespace FirmwareUpdateLib
             }
             if (M4_Program() == false)
             {
+                p.m_Port.ClosePort();
                 p.SetStatusInfo("Fail to programming.");
                 p.SetStartBn(true);
                 p.m_bTheadIsOn = false;
@@ -52,6 +55,7 @@ namespace FirmwareUpdateLib
             }
 
 
+            p.m_Port.ClosePort();
             p.SetStatusInfo("Complete!");
             p.SetBarValue(0);
             p.m_bTheadIsOn = false;

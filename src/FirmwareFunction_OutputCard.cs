@@ -175,6 +175,7 @@ namespace FirmwareUpdateLib
                 p.PB_Pr.Index = card + 1;
                 if (p.m_bStop)
                 {
+                    p.m_Port.ClosePort();
                     p.SetStatusInfo("Stop update!");
                     p.m_bTheadIsOn = false;
                     p.SetBarValue(0);
@@ -256,6 +257,7 @@ namespace FirmwareUpdateLib
                     result = result + "Output " + (index + 1).ToString() + " failed\n\r";
                 }
             }
+            p.m_Port.ClosePort();
             p.SetStatusInfo("Complete!");
             MessageBox.Show(result, "Firmware update result");
             p.m_bTheadIsOn = false;

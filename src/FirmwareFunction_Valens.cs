@@ -304,8 +304,10 @@ namespace FirmwareUpdateLib
                                 {
                                     sendBuf[0] = 0xa4;
                                     p.m_Port.SendData(sendBuf, 0, 1);//send FAIL for CheckSum 
+                                    p.m_Port.ClosePort();
                                     p.ShowLoading(false);
                                     p.ShowProgressText(false);
+                                    p.SetStatusInfo("Failed4");
                                    p.m_bTheadIsOn = false;
                                     return;
                                 }
@@ -377,7 +379,7 @@ namespace FirmwareUpdateLib
             Array.Clear(p.m_pBuf, 0, (int)p.m_Len);
             SourceBuffer[p.m_Len] = '\0';//define the end
             p.m_Len = 0;
-            while (looper)
+            while (looper && count < size2)
             {
                 //first to get the record length. one hex is 8 bit, one bin is 8 bit,too
                 tempData[0] = ':';

@@ -124,20 +124,18 @@ def run_outputcard(line, args):
 
 
 def run_valens(line, args):
-    corrupt = args.corrupt
     while True:
         line.wait_for(SWITCH_CMD)
         line.write([0xAA])
         pages = int.from_bytes(line.read(2), 'big')
         line.write([0xAA])
         image = bytearray(pages * 128)
-        for _ in range(pages):
+        for number in range(pages):
             offset = int.from_bytes(line.read(2), 'big')
             line.write([0xAA])
             page = bytearray(line.read(128))
-            if corrupt:
+            if number == args.corrupt:
                 page[0] ^= 0xFF
-                corrupt = False
             line.write([0xDD, sum(page) & 0xFF])
             if line.read(1)[0] != 0xAA:
                 print('valens: checksum refused, update abandoned', flush=True)
@@ -165,7 +163,8 @@ def main():
     parser.add_argument('link', help='path at which the pseudo-terminal is linked')
     parser.add_argument('outdir', help='folder for the received images')
     parser.add_argument('--cards', default='1,3', help='outputcard: the fitted cards, 1..12')
-    parser.add_argument('--corrupt', action='store_true', help='valens: corrupt a received byte')
+    parser.add_argument('--corrupt', type=int, nargs='?', const=0,
+                        help='valens: corrupt a byte of this page (default the first)')
     parser.add_argument('--fail', action='store_true', help='beaglebone: end with a failure byte')
     parser.add_argument('--seconds', type=float, default=3, help='beaglebone: update time')
     args = parser.parse_args()

@@ -17,6 +17,7 @@ namespace FirmwareUpdate.Tests
                 Assert.Equal("Complete!", device.Run(window));
                 Assert.Equal(firmware, device.Image("m4_0x00002800.bin"));
                 Assert.True(window.m_StartBn.Enabled);
+                Assert.False(window.m_Port.IsOpen());
             }
         }
 

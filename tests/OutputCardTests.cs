@@ -32,6 +32,7 @@ namespace FirmwareUpdate.Tests
                     window.OutputCardCheckBox);
                 Assert.Equal(firmware, device.Image("card1_0x00001000.bin"));
                 Assert.Equal(firmware, device.Image("card3_0x00001000.bin"));
+                Assert.False(window.m_Port.IsOpen());
             }
         }
 
