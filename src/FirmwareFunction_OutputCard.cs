@@ -172,7 +172,7 @@ namespace FirmwareUpdateLib
             int card;
             for (card = 0; card < 12; card++)
             {
-                p.PB_Pr.Index = card + 1;
+                p.CurrentCard.Index = card + 1;
                 if (p.m_bStop)
                 {
                     p.m_Port.ClosePort();
@@ -219,8 +219,8 @@ namespace FirmwareUpdateLib
                 {
                     info = "Fail to connect to Output " + (card + 1).ToString();
                     p.SetStatusInfo(info);
-                    p.PB_Pr.Checked = false;
-                    p.SetImageChecked(p.PB_Pr);
+                    p.CurrentCard.Checked = false;
+                    p.SetImageChecked(p.CurrentCard);
                     Thread.Sleep(1000);
                 }
                 else
@@ -229,15 +229,15 @@ namespace FirmwareUpdateLib
                     if (!writeFlash())
                     {
                         info = "Fail to write to Output " + (card + 1).ToString();
-                        p.PB_Pr.Checked = false;
-                        p.SetImageChecked(p.PB_Pr);
+                        p.CurrentCard.Checked = false;
+                        p.SetImageChecked(p.CurrentCard);
                         p.SetStatusInfo(info);
                     }
                     else
                     {
-                        p.PB_Pr.Checked = true;
-                        p.SetImageChecked(p.PB_Pr);
-                        p.OutputCardCheckBox[card] = true;
+                        p.CurrentCard.Checked = true;
+                        p.SetImageChecked(p.CurrentCard);
+                        p.OutputCardUpdated[card] = true;
                         info = "Output " + (card + 1).ToString() + " firmware update completed";
                         p.SetStatusInfo(info);
                         Thread.Sleep(1000);
@@ -248,7 +248,7 @@ namespace FirmwareUpdateLib
             int index;
             for (index = 0; index < 12; index++)
             {
-                if (p.OutputCardCheckBox[index])
+                if (p.OutputCardUpdated[index])
                 {
                     result = result + "Output " + (index + 1).ToString() + " successful\n\r";
                 }

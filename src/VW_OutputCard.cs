@@ -17,8 +17,8 @@ namespace ConnectorTool
         public byte[] m_BootRomBuf;
         public long m_Len_boot;
         public bool UseBootloder;
-        public OutputCardState PB_Pr = new OutputCardState();
-        public bool[] OutputCardCheckBox = new bool[12];
+        public OutputCardState CurrentCard = new OutputCardState();
+        public bool[] OutputCardUpdated = new bool[12];
 
         public CheckBox m_BootloaderCheck = new CheckBox();
         public TextBox m_BootloaderBox;
@@ -60,7 +60,7 @@ namespace ConnectorTool
             }
             for (int i = 0; i < 12; i++)
             {
-                OutputCardCheckBox[i] = false;
+                OutputCardUpdated[i] = false;
                 m_CardLabels[i].BackColor = SystemColors.Control;
             }
             return true;

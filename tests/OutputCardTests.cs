@@ -29,7 +29,7 @@ namespace FirmwareUpdate.Tests
 
                 Assert.Equal("Complete!", device.Run(window, CloseResultBox));
                 Assert.Equal(new[] { true, false, true, false, false, false, false, false, false, false, false, false },
-                    window.OutputCardCheckBox);
+                    window.OutputCardUpdated);
                 Assert.Equal(firmware, device.Image("card1_0x00001000.bin"));
                 Assert.Equal(firmware, device.Image("card3_0x00001000.bin"));
                 Assert.False(window.m_Port.IsOpen());
@@ -48,7 +48,7 @@ namespace FirmwareUpdate.Tests
                 window.m_BootloaderBox.Text = device.TempFile("boot.bin", bootloader);
 
                 Assert.Equal("Complete!", device.Run(window, CloseResultBox));
-                Assert.True(window.OutputCardCheckBox[1]);
+                Assert.True(window.OutputCardUpdated[1]);
                 Assert.Equal(bootloader, device.Image("card2_0x00000000.bin"));
                 Assert.True(File.GetLastWriteTimeUtc(Path.Combine(device.OutDir, "card2_0x00000000.bin"))
                     <= File.GetLastWriteTimeUtc(Path.Combine(device.OutDir, "card2_0x00001000.bin")));
