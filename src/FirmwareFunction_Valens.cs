@@ -78,9 +78,9 @@ namespace FirmwareUpdateLib
         public void Excute_ValensUpdate()
         {
             
-            int i, j=0, len2, ack, n;
+            int i, j=0, len2, k, n;
             long page_num=0, size2=0;
-            byte check2;
+            byte check_sum;
             string StatusString;
 
             byte[] sendBuf = new byte[2];
@@ -101,7 +101,7 @@ namespace FirmwareUpdateLib
                     return;
                 }
             }
-            int page_num2 = 0;
+            int page_total = 0;
 
             size2 = p.m_Len;
             len2 = (int)size2 + 128;
@@ -156,7 +156,7 @@ namespace FirmwareUpdateLib
             {
                 page_num++;
             }
-            page_num2 = (int)page_num;
+            page_total = (int)page_num;
            
            //first ,we send total page number
             for (j = 0; j < 2; j++)
@@ -177,13 +177,13 @@ namespace FirmwareUpdateLib
                 p.m_bTheadIsOn = false;
                 return;
             }
-            int i32 = 0;
+            int page_offset = 0;
             while (page_num != 0)
             {
                  //send page serial number
                  for (j = 0; j < 2; j++)
                  {
-                     sendBuf[j] = (byte)(i32 >> ((1 - j) * 8));
+                     sendBuf[j] = (byte)(page_offset >> ((1 - j) * 8));
                  
                  }
                 p.m_Port.SendData(sendBuf, 0, 2);
@@ -201,13 +201,13 @@ namespace FirmwareUpdateLib
 
                 //serial number OK,then we send 128 bytes of one page.
                 Thread.Sleep(100);
-                check2 = 0; 
-                for (ack = 0; ack < 128; ack++)
+                check_sum = 0; 
+                for (k = 0; k < 128; k++)
                 {
-                    check2 += Buf2[i32 + ack];
+                    check_sum += Buf2[page_offset + k];
                 }
-           p.m_Port.SendData(Buf2, i32, 128);
-                i32 += 128;
+           p.m_Port.SendData(Buf2, page_offset, 128);
+                page_offset += 128;
                 p.m_Port.ReadData(arry, 0, 1);
                 if (arry[0] != 0xdd)
                 {
@@ -222,7 +222,7 @@ namespace FirmwareUpdateLib
                 {
                     arry[0] = 0;
                     p.m_Port.ReadData(arry, 0, 1);
-                    if (arry[0] != check2)
+                    if (arry[0] != check_sum)
                     {
                         sendBuf[0] = 0xa4;
                         p.m_Port.SendData(sendBuf, 0, 1);//send FAIL for CheckSum 
@@ -256,7 +256,7 @@ namespace FirmwareUpdateLib
                     // only very last page is under 128 bytes, we need to check the extra bytes added to make up 128 bytes
                              for (j = 0; j < 2; j++)
                             {
-                                sendBuf[j] = (byte)(i32 >> ((1 - j) * 8));
+                                sendBuf[j] = (byte)(page_offset >> ((1 - j) * 8));
                           
                             }
                             p.m_Port.SendData(sendBuf, 0, 2);
@@ -273,19 +273,19 @@ namespace FirmwareUpdateLib
                              //serial number OK,then we send 128 bytes of one page.
                              Thread.Sleep(100);
                             
-                             check2 = 0;
-                             for (ack = 0; ack < (int)(size2 - i32); ack++)
+                             check_sum = 0;
+                             for (k = 0; k < (int)(size2 - page_offset); k++)
                              {
-                                 check2 += Buf2[i32 + ack];
+                                 check_sum += Buf2[page_offset + k];
                                 
                              }
-                             for (; ack < 128; ack++)
+                             for (; k < 128; k++)
                              {
-                                 check2 += 0xff;
+                                 check_sum += 0xff;
                                 
                              }
-                             p.m_Port.SendData(Buf2, i32, 128);
-                             i32 += 128;
+                             p.m_Port.SendData(Buf2, page_offset, 128);
+                             page_offset += 128;
                              arry[0]=0;
                             p.m_Port.ReadData(arry,0,1);
                             if (arry[0] != 0xdd)
@@ -300,7 +300,7 @@ namespace FirmwareUpdateLib
                             else
                             {
                                 p.m_Port.ReadData(arry, 0, 1);
-                                if (arry[0] !=(byte) check2)
+                                if (arry[0] !=(byte) check_sum)
                                 {
                                     sendBuf[0] = 0xa4;
                                     p.m_Port.SendData(sendBuf, 0, 1);//send FAIL for CheckSum 
@@ -332,8 +332,8 @@ namespace FirmwareUpdateLib
                         }
                   }
                 }
-                  p.SetStatusInfo((page_num2 - page_num).ToString());
-                  p.SetProgressNum((((page_num2 - page_num) * 100) / page_num2).ToString()+"%");
+                  p.SetStatusInfo((page_total - page_num).ToString());
+                  p.SetProgressNum((((page_total - page_num) * 100) / page_total).ToString()+"%");
                   if (p.m_bStop)//if stop button is pressed,stop update
                   {
                       p.m_Port.ClosePort();
@@ -367,7 +367,7 @@ namespace FirmwareUpdateLib
             int count = 1;
             int i;
             char[] SourceBuffer;
-            int large = 0;
+            int baseAddress = 0;
 
             SourceBuffer = new char[p.m_Len + 1];
             long size2 = (long)p.m_Len;
@@ -411,7 +411,7 @@ namespace FirmwareUpdateLib
                     subString = subString + tempData[6];
                     offset = Convert.ToInt32(subString, 16);//offset string 4 bytes
                     subString = "";
-                    if ((offset < 0xf000) || (large == 0))
+                    if ((offset < 0xf000) || (baseAddress == 0))
                     {
                         // sample data : ":020000021000EC"
                         // 		1dummy |2size |offsetLB |3record|4checksum
@@ -427,11 +427,11 @@ namespace FirmwareUpdateLib
                             subString = "";
                             subString = subString + tempData[9 + temp++];
                             subString = subString + tempData[9 + temp++];
-                            p.m_pBuf[offset + large + index] = (byte)Convert.ToInt32(subString, 16);//value 8bit
+                            p.m_pBuf[offset + baseAddress + index] = (byte)Convert.ToInt32(subString, 16);//value 8bit
                         }
-                        if (offset + large + index > (int)p.m_Len)
+                        if (offset + baseAddress + index > (int)p.m_Len)
                         {
-                            p.m_Len = offset + large + index;
+                            p.m_Len = offset + baseAddress + index;
                         }
                     }
                 }
@@ -441,7 +441,7 @@ namespace FirmwareUpdateLib
                     subString = subString + tempData[10];
                     subString = subString + tempData[11];
                     subString = subString + tempData[12];
-                    large = Convert.ToInt32(subString, 16) << 16;//large 4bit   hex eg,16000000
+                    baseAddress = Convert.ToInt32(subString, 16) << 16;//baseAddress 4bit   hex eg,16000000
                 }
                 else if (tempData[8] == '2')//Extended Segment Address Record
                 {
@@ -449,7 +449,7 @@ namespace FirmwareUpdateLib
                     subString = subString + tempData[10];
                     subString = subString + tempData[11];
                     subString = subString + tempData[12];
-                    large = Convert.ToInt32(subString, 16) << 4;//large 4bit
+                    baseAddress = Convert.ToInt32(subString, 16) << 4;//baseAddress 4bit
                 }
                 else if (tempData[8] == '1')//file end
                 {
