@@ -151,7 +151,6 @@ namespace FirmwareUpdateLib
 
         public void Excute()
         {
-            string info = "";
             string result = "";
 
             if (p.m_pBuf[0] == ':' && !hexTobin())
@@ -190,35 +189,29 @@ namespace FirmwareUpdateLib
                 {
                     if (connect365Boot())
                     {
-                        info = "Output" + (card + 1).ToString() + "Bootloader connect!";
-                        p.SetStatusInfo(info);
+                        p.SetStatusInfo("Output" + (card + 1).ToString() + "Bootloader connect!");
                     }
                     else
                     {
-                        info = "Output" + (card + 1).ToString() + "Bootloader failed!";
-                        p.SetStatusInfo(info);
+                        p.SetStatusInfo("Output" + (card + 1).ToString() + "Bootloader failed!");
                         continue;
                     }
                     if (writeFlashBoot())
                     {
-                        info = "Output" + (card + 1).ToString() + "Bootloader Finish!";
-                        p.SetStatusInfo(info);
+                        p.SetStatusInfo("Output" + (card + 1).ToString() + "Bootloader Finish!");
                     }
                     else
                     {
-                        info = "Output" + (card + 1).ToString() + "write bootloader failed!";
-                        p.SetStatusInfo(info);
+                        p.SetStatusInfo("Output" + (card + 1).ToString() + "write bootloader failed!");
                         continue;
                     }
                 }
 
-                info = "Connect to Output" + (card + 1).ToString();
-                p.SetStatusInfo(info);
+                p.SetStatusInfo("Connect to Output" + (card + 1).ToString());
                 Thread.Sleep(500);
                 if (!connect365())
                 {
-                    info = "Fail to connect to Output " + (card + 1).ToString();
-                    p.SetStatusInfo(info);
+                    p.SetStatusInfo("Fail to connect to Output " + (card + 1).ToString());
                     p.CurrentCard.Checked = false;
                     p.SetImageChecked(p.CurrentCard);
                     Thread.Sleep(1000);
@@ -228,18 +221,16 @@ namespace FirmwareUpdateLib
                     p.SetStatusInfo("Programming......");
                     if (!writeFlash())
                     {
-                        info = "Fail to write to Output " + (card + 1).ToString();
                         p.CurrentCard.Checked = false;
                         p.SetImageChecked(p.CurrentCard);
-                        p.SetStatusInfo(info);
+                        p.SetStatusInfo("Fail to write to Output " + (card + 1).ToString());
                     }
                     else
                     {
                         p.CurrentCard.Checked = true;
                         p.SetImageChecked(p.CurrentCard);
                         p.OutputCardUpdated[card] = true;
-                        info = "Output " + (card + 1).ToString() + " firmware update completed";
-                        p.SetStatusInfo(info);
+                        p.SetStatusInfo("Output " + (card + 1).ToString() + " firmware update completed");
                         Thread.Sleep(1000);
                     }
                 }
@@ -510,7 +501,7 @@ namespace FirmwareUpdateLib
                     data[i + 3] = p.m_pBuf[i + offset];
                     data[1] += p.m_pBuf[i + offset];
                 }
-                p.m_Port.SendData(data, 0, (int)data[0]);
+                p.m_Port.SendData(data, 0, data[0]);
                 Thread.Sleep(15);
                 p.m_Port.ReadData(cmd, 0, 2);
                 if (cmd[0] != 0x00 || cmd[1] != 0xCC)

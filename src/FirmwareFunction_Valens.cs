@@ -81,7 +81,6 @@ namespace FirmwareUpdateLib
             int i, j=0, len2, k, n;
             long page_num=0, size2=0;
             byte check_sum;
-            string StatusString;
 
             byte[] sendBuf = new byte[2];
             byte[] arry = new byte[5];
@@ -137,8 +136,7 @@ namespace FirmwareUpdateLib
             }
             if (arry[0] != 0xaa)//0xaa means OK
             {
-                StatusString="Fail to Connect the "+FW_update_type+" !";
-                p.SetStatusInfo(StatusString);
+                p.SetStatusInfo("Fail to Connect the "+FW_update_type+" !");
                 p.m_bTheadIsOn = false;
                 return;
             }
@@ -274,7 +272,7 @@ namespace FirmwareUpdateLib
                              Thread.Sleep(100);
                             
                              check_sum = 0;
-                             for (k = 0; k < (int)(size2 - page_offset); k++)
+                             for (k = 0; k < size2 - page_offset; k++)
                              {
                                  check_sum += Buf2[page_offset + k];
                                 
@@ -300,7 +298,7 @@ namespace FirmwareUpdateLib
                             else
                             {
                                 p.m_Port.ReadData(arry, 0, 1);
-                                if (arry[0] !=(byte) check_sum)
+                                if (arry[0] != check_sum)
                                 {
                                     sendBuf[0] = 0xa4;
                                     p.m_Port.SendData(sendBuf, 0, 1);//send FAIL for CheckSum 
@@ -370,7 +368,7 @@ namespace FirmwareUpdateLib
             int baseAddress = 0;
 
             SourceBuffer = new char[p.m_Len + 1];
-            long size2 = (long)p.m_Len;
+            long size2 = p.m_Len;
             for (i = 0; i < 128; i++)
             {
                 p.m_valensExtBuf[i] = 0xff;
@@ -429,7 +427,7 @@ namespace FirmwareUpdateLib
                             subString = subString + tempData[9 + temp++];
                             p.m_pBuf[offset + baseAddress + index] = (byte)Convert.ToInt32(subString, 16);//value 8bit
                         }
-                        if (offset + baseAddress + index > (int)p.m_Len)
+                        if (offset + baseAddress + index > p.m_Len)
                         {
                             p.m_Len = offset + baseAddress + index;
                         }
